@@ -135,7 +135,7 @@ namespace Sitecore.ZALLEVIO.Samples.PublishQueueViewer
                 ListviewItem listItem = new ListviewItem();
                 Context.ClientPage.AddControl(this.ItemList, listItem);
                 listItem.ID = Sitecore.Web.UI.HtmlControls.Control.GetUniqueID("I");
-                ((HeaderedItemsControl)listItem).Header = item.Name;
+                listItem.Header = item.Name;
                 listItem.Icon = item.Appearance.Icon;
                 listItem.ColumnValues["path"] = item.Paths.Path;
                 listItem.ColumnValues["language"] = item.Language.Name;

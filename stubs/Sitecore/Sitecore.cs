@@ -182,13 +182,9 @@ namespace Sitecore.Web.UI.HtmlControls
         public static string GetUniqueID(string prefix) => prefix + ++lastID;
     }
 
-    public class HeaderedItemsControl : Control
+    public class ListviewItem : Control
     {
         public string Header;
-    }
-
-    public class ListviewItem : HeaderedItemsControl
-    {
         public string Icon;
         public Dictionary<string, object> ColumnValues = new();
     }
