@@ -39,8 +39,6 @@ namespace Sitecore.ZALLEVIO.Samples.PublishQueueViewer
 
                 foreach (Language language in source.Languages)
                 {
-                    item = null;
-
                     if ((item = GetPublishableItem(source.Items[ids[i]], language, to)) != null)
                     {
                         items.Add(item);

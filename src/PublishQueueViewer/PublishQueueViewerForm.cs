@@ -71,7 +71,7 @@ namespace Sitecore.ZALLEVIO.Samples.PublishQueueViewer
                 this.TreeviewDataContext.Root = this.source.Items["/sitecore"].ID.ToString();
             }
 
-            this.ItemList.OnSelectionChanged += new EventHandler(this.ItemList_OnSelectionChanged);
+            this.ItemList.OnSelectionChanged += this.ItemList_OnSelectionChanged;
         }
 
         protected override void OnPreRender(EventArgs args)
