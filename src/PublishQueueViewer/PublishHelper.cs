@@ -1,7 +1,6 @@
 using Sitecore.Collections;
 using Sitecore.Data;
 using Sitecore.Data.Items;
-using Sitecore.Diagnostics;
 using Sitecore.Globalization;
 using System;
 using System.Collections;

@@ -1,14 +1,8 @@
 using System;
-using Sitecore.Controls;
 using Sitecore.Data;
 using Sitecore.Data.Items;
-using Sitecore.Globalization;
-using Sitecore.Web;
-using Sitecore.Web.UI.XamlSharp.Xaml;
-using Sitecore.Web.UI.WebControls;
 using Sitecore.Text;
 using Sitecore.Web.UI.Sheer;
-using Sitecore.Web.UI.WebControls.Ribbons;
 using Sitecore.Web.UI.HtmlControls;
 
 namespace Sitecore.ZALLEVIO.Samples.PublishQueueViewer

@@ -227,24 +227,3 @@ namespace Sitecore.Web.UI.HtmlControls
 
     public class ContextMenu : Control;
 }
-
-// Namespaces that the project imports and takes nothing from.
-namespace Sitecore.Controls
-{
-    public static class Marker;
-}
-
-namespace Sitecore.Diagnostics
-{
-    public static class Marker;
-}
-
-namespace Sitecore.Web.UI.XamlSharp.Xaml
-{
-    public static class Marker;
-}
-
-namespace Sitecore.Web.UI.WebControls.Ribbons
-{
-    public static class Marker;
-}
